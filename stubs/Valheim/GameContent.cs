@@ -130,7 +130,6 @@ internal static class VanillaContent
         go.AddComponent<ZNetView>();
         go.AddComponent<BoxCollider>();
         ItemDrop drop = go.AddComponent<ItemDrop>();
-        drop.m_itemData.m_shared.m_name = "$item_" + name.ToLowerInvariant();
         s_items.Add(go);
         s_itemByName[name] = drop;
         return drop;

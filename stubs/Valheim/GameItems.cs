@@ -52,7 +52,6 @@ public class ItemDrop : MonoBehaviour
         [Serializable]
         public class SharedData
         {
-            public string m_name = "";
             public PieceTable m_buildPieces;
         }
 
