@@ -60,6 +60,19 @@ public class ItemDrop : MonoBehaviour
     }
 
     public ItemData m_itemData = new ItemData();
+
+    // Every item lying in the world.
+    public static readonly List<ItemDrop> s_instances = new List<ItemDrop>();
+
+    private void Awake()
+    {
+        s_instances.Add(this);
+    }
+
+    private void OnDestroy()
+    {
+        s_instances.Remove(this);
+    }
 }
 
 public class Inventory
