@@ -5,11 +5,12 @@ namespace GuildyMcWarface.Tests
     public class SelfTestTests
     {
         [Theory]
-        [InlineData("--seconds")]
-        [InlineData("-nographics")]
-        public void TheSelfTestPassesOnAClientAndOnAServer(string mode)
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheSelfTestPassesOnAClientAndOnAServer(bool dedicated)
         {
-            string log = mode == "-nographics" ? World.RunExample(null, "1", mode) : World.RunExample(null, "1");
+            string log = dedicated ? World.RunExample(null, "1", "-nographics") : World.RunExample(null, "1");
+            Assert.Contains(dedicated ? "on this server" : "on this client", log);
             Assert.Contains("selftest prefabs: 12 of 12 resolve", log);
             Assert.Contains("selftest hammer: 12 of 12 pieces in the hammer's table", log);
             Assert.Contains("selftest spawn end: 12 of 12 pieces spawned and woke", log);
