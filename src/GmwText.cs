@@ -96,7 +96,7 @@ namespace GuildyMcWarface
         {
             Localization loc = Localization.instance;
             string word = loc != null ? loc.Localize("$" + key) : null;
-            if (string.IsNullOrEmpty(word) || word == "[" + key + "]" || word == "$" + key)
+            if (word == null || word == "[" + key + "]")
                 return English.TryGetValue(key, out string english) ? english : key;
             return word;
         }

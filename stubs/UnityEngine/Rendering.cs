@@ -166,24 +166,12 @@ namespace UnityEngine
 
         public TextureFormat format { get; }
 
-        public bool isReadable
-        {
-            get { return m_readable; }
-        }
-
         private void CheckReadable()
         {
             if (!m_readable)
             {
                 throw new UnityException("Texture '" + name + "' is not readable, the texture memory can not be accessed from scripts.");
             }
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            CheckReadable();
-            int i = Index(x, y);
-            return new Color32(m_pixels[i], m_pixels[i + 1], m_pixels[i + 2], m_pixels[i + 3]);
         }
 
         public void SetPixel(int x, int y, Color color)

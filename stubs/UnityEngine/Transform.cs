@@ -22,16 +22,6 @@ namespace UnityEngine
             set { SetParent(value, true); }
         }
 
-        public int childCount
-        {
-            get { return m_children.Count; }
-        }
-
-        public Transform GetChild(int index)
-        {
-            return m_children[index];
-        }
-
         internal Transform[] ChildArray()
         {
             return m_children.ToArray();

@@ -41,14 +41,6 @@ public class ZNetView : MonoBehaviour
         return IsValid() && m_zdo.IsOwner();
     }
 
-    public void ClaimOwnership()
-    {
-        if (IsValid() && !m_zdo.IsOwner())
-        {
-            m_zdo.SetOwner(ZDOMan.GetSessionID());
-        }
-    }
-
     internal void ResetZDO()
     {
         m_zdo = null;
