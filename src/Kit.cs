@@ -684,7 +684,7 @@ namespace GuildyMcWarface
                         entry.m_resources = costs;
                         WearNTear instanceWear = entry.GetComponent<WearNTear>();
                         if (IsAlive(instanceWear))
-                            instanceWear.m_health = health;
+                            instanceWear.m_health = Game.m_worldLevel > 0 && Game.instance != null ? health + Game.m_worldLevel * Game.instance.m_worldLevelPieceHPMultiplier * health : health;
                         placed++;
                     }
                     // This is a fingerprint of what was applied. The log below repeats only when

@@ -34,9 +34,21 @@ namespace GuildyMcWarface.Tests
                 }
                 Assert.Single(World.Since(mark), l => l.Contains("[Warning") && l.Contains("'Bogus' is not an item this game knows"));
                 Assert.Contains(World.Since(mark), l => l.Contains("OP_PalisadeWall: health " + (wall.DonorHealth * 2f).ToString("0.#")) && l.Contains("1 standing updated"));
+
+                // at world level 2 a standing copy keeps the health the level raised it to
+                Game.m_worldLevel = 2;
+                GameObject raised = World.Place(wall.Prefab, 64f, 60f);
+                Configuration.ladderBoost.Value = 0.8f;
+                GameObject later = World.Place(wall.Prefab, 68f, 60f);
+                Assert.Equal(wall.DonorHealth * 2f * (1f + 2f * Game.instance.m_worldLevelPieceHPMultiplier), raised.GetComponent<WearNTear>().m_health);
+                Assert.Equal(later.GetComponent<WearNTear>().m_health, raised.GetComponent<WearNTear>().m_health);
+                World.Remove(raised);
+                World.Remove(later);
             }
             finally
             {
+                Game.m_worldLevel = 0;
+                Configuration.ladderBoost.Value = 1f;
                 Configuration.HealthMultiplier[wall.Prefab].Value = wall.HealthMultiplier;
                 Configuration.Cost[wall.Prefab].Value = wall.DefaultCost;
                 Configuration.outpostRadius.Value = 30f;
