@@ -32,8 +32,8 @@ namespace GuildyMcWarface
         private static FieldInfo _guildName, _guildGeneral, _generalId, _generalColor;
 
         /// <summary>The player's own guild and its general's colour, as hex RRGGBB (no alpha).<br/>
-        /// The colour is re-encoded through TryParse, so "FFF" and "FFFFFF" give the same
-        /// hex.</summary>
+        /// The colour is re-encoded through TryParse, so "#6e1f1c" and "6E1F1C" give the same
+        /// hex; a short form such as "FFF" gives none.</summary>
         public static bool TryOwn(out int id, out string name, out string hex)
         {
             id = 0;

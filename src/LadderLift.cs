@@ -49,6 +49,13 @@ namespace GuildyMcWarface
                 if (!Kit.IsAlive(ledge) || _rise <= 0f)
                     continue;
                 Apply(ledge);
+                // Platforms already standing follow the setting too, as health and cost do.
+                foreach (Piece standing in Piece.s_allPieces)
+                {
+                    AutoJumpLedge standingLedge = Kit.IsAlive(standing) && Utils.GetPrefabName(standing.gameObject) == def.Prefab ? standing.GetComponentInChildren<AutoJumpLedge>(true) : null;
+                    if (Kit.IsAlive(standingLedge))
+                        Apply(standingLedge);
+                }
                 string said = string.Format("{0:0.##}|{1:0.##}|{2}", ledge.m_upVel, ledge.m_forwardVel, ledge.enabled);
                 // Logs only when the rounded result changes, so repeated refreshes stay quiet.
                 if (said == _said)

@@ -69,6 +69,8 @@ namespace GuildyMcWarface.Tests
 
                 Configuration.ladderBoost.Value = 0f;
                 Assert.False(def.Clone.GetComponentInChildren<AutoJumpLedge>(true).enabled);
+                // the platform already standing follows the setting too
+                Assert.False(ledge.enabled);
             }
             finally
             {
