@@ -21,8 +21,8 @@ namespace GuildyMcWarface
         public const int MaxLength = 80;
 
         /// <summary>
-        /// The classic sixteen, in the order the wheel reads: the bright row, then the
-        /// earth and wood row. A picker, not a rule - anything else parses fine.
+        /// The classic sixteen, in the order the wheel reads: the neutral, earth and wood
+        /// row, then the bright row. A picker, not a rule - anything else parses fine.
         /// </summary>
         public static readonly Color32[] Palette =
         {
@@ -73,7 +73,8 @@ namespace GuildyMcWarface
         }
 
         /// <summary>
-        /// Every field is a string or a Color32 struct, so the shallow copy shares nothing mutable.
+        /// Every field is a string, an int or a Color32 struct, so the shallow copy shares nothing
+        /// mutable.
         /// </summary>
         public ClothDesign Clone() => (ClothDesign)MemberwiseClone();
 
@@ -127,7 +128,7 @@ namespace GuildyMcWarface
         /// <summary>
         /// Anything Guildy hands back: bare hex (plain; today's clothes colours) or the
         /// serialised v1 form. One colour-shaped choke point: pure hex never falls through
-        /// to the design parser, which would otherwise read it as the solid pattern and lose it.
+        /// to the design parser, which would otherwise refuse it and lose the colour.
         /// </summary>
         public static bool TryParse(string stored, out ClothDesign design)
         {

@@ -14,7 +14,7 @@ namespace GuildyMcWarface
         /// <summary>Only material named exactly this is repainted.</summary>
         public const string BannerMaterial = "OP_Banner";
 
-        /// <summary>At most this many painted banner materials live at once, swept when exceeded.</summary>
+        /// <summary>Past this many painted banner materials, those no renderer wears are swept.</summary>
         public const int MaxPainted = 8;
 
         /// <summary>The plain-colour fallback's original bound (one material per distinct clothes colour).</summary>
@@ -97,8 +97,8 @@ namespace GuildyMcWarface
                 var pixels = ClothRaster.Paint(bitmap, design.Pattern, ClothDesign.ToDye(design.Main),
                     ClothDesign.ToDye(design.Second), design.Emblem, ClothDesign.ToDye(design.EmblemColour), design.EmblemSize);
 
-                // SetPixelData<byte> copies the buffer, so the cached base pixels stay
-                // untouched for the next design.
+                // Paint returned a fresh buffer, so the cached base pixels stay untouched for the
+                // next design.
                 var tex = new Texture2D(bitmap.W, bitmap.H, TextureFormat.RGBA32, true)
                     { name = "GuildyMcWarface " + design.Text };
                 tex.wrapMode = src.wrapMode;

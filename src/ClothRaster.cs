@@ -96,8 +96,8 @@ namespace GuildyMcWarface
             // local level.
             var linen = (byte[])src.Clone();
             int filled = 0, fell = 0;
-            // Sources are tried nearest first, above before below. For h = 64 the offsets are -16,
-            // 16, -32, 32, -48, 48.
+            // Sources are tried nearest first, below before above (rows count up from the bottom).
+            // For h = 64 the offsets are -16, 16, -32, 32, -48, 48.
             int lag = h / 4;
             int[] steps = { -lag, lag, -2 * lag, 2 * lag, -3 * lag, 3 * lag };
             // The average clean linen colour per unit of brightness, for pixels with no clean
@@ -108,7 +108,7 @@ namespace GuildyMcWarface
             for (int i = 0; i < n; i++)
             {
                 // A clean pixel is kept linen more than two pixels from the ink. The column search
-                // below uses the same test.
+                // below uses nearly the same test: it lets grown ink up to 0.02 pass.
                 if (keep[i] > 0f && grown[i] <= 0f)
                 {
                     rs += src[i * 4]; gs += src[i * 4 + 1]; bs += src[i * 4 + 2]; tt += lum[i];

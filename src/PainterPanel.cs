@@ -316,6 +316,8 @@ namespace GuildyMcWarface
         internal static void Reset()
         {
             if (_tint == null) return;
+            // Refused locally, as Apply is: the own design stays and the panel stays open.
+            if (ClothPainter.LocalRefusal(_tint) != null) { _message = T("gmw_paint_no_keeper_guild"); return; }
             var tint = _tint;
             ClothPainter.Request(tint, "");
             ClothPainter.SetOwn("");

@@ -102,7 +102,7 @@ namespace GuildyMcWarface
             try { _body?.Invoke(); }
             catch (Exception e) { Plugin.Log.LogWarning($"GuildyMcWarface: painter window: {e.Message}"); }
             GUILayout.EndScrollView();
-            GUI.enabled = true; // a panel left disabled would poison this shared skin
+            GUI.enabled = true; // a body left disabled would grey out everything drawn after it
             if (!string.IsNullOrEmpty(_status))
             {
                 GUILayout.Space(4f);

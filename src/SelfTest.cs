@@ -55,8 +55,8 @@ namespace GuildyMcWarface
             }
         }
 
-        // Everything crafting and snapping need is present on the clone: its Piece, WearNTear,
-        // ZNetView, colliders, meshes and snap points.
+        // Everything crafting needs is present on the clone: its Piece, WearNTear, ZNetView,
+        // colliders and meshes; its snap points are counted.
         static bool Prefab(PieceDef def)
         {
             var bad = new List<string>();
@@ -251,16 +251,20 @@ namespace GuildyMcWarface
                     gs.Step(1f);
                     float openL = Quaternion.Angle(leafL0.localRotation, Quaternion.identity);
                     float openR = Quaternion.Angle(leafR0.localRotation, Quaternion.identity);
+                    Quaternion oneWayL = leafL0.localRotation;
                     view.GetZDO().Set(ZDOVars.s_state, -1);
                     gs.Step(1f);
                     float backL = Quaternion.Angle(leafL0.localRotation, Quaternion.identity);
+                    // The other way lies past rest from the first: at -100 the left leaf is 160
+                    // degrees from where it stood at 100, and 0 from it if the state's sign is lost.
+                    bool otherWay = Quaternion.Angle(leafL0.localRotation, oneWayL) > 90f;
                     // localEulerAngles.y runs from 0 to 360, and DeltaAngle wraps around. So a
                     // left leaf at 100 and a right leaf at 260 (that is, -100) count as turning
                     // opposite ways.
                     bool opposite = Mathf.Abs(Mathf.DeltaAngle(leafL0.localEulerAngles.y, -leafR0.localEulerAngles.y)) < 1f;
-                    // To pass, the closed leaf must be within 1 degree of rest, and each open
-                    // reading must be at least 90 degrees.
-                    if (closedL > 1f || openL < 90f || openR < 90f || backL < 90f || !opposite) return "leaves at " + closedL.ToString("0") + " closed, " + openL.ToString("0") + "/" + openR.ToString("0") + " open, " + backL.ToString("0") + " open the other way (want 0, 100/100, 100, turning opposite ways: " + opposite + ")";
+                    // To pass, the closed leaf must be within 1 degree of rest, each open reading
+                    // must be at least 90 degrees, and the second opening must go the other way.
+                    if (closedL > 1f || openL < 90f || openR < 90f || backL < 90f || !otherWay || !opposite) return "leaves at " + closedL.ToString("0") + " closed, " + openL.ToString("0") + "/" + openR.ToString("0") + " open, " + backL.ToString("0") + " open the other way (want 0, 100/100, 100; the other way: " + otherWay + ", turning opposite ways: " + opposite + ")";
                     extra = "; its leaves swung open with the Door's state (" + openL.ToString("0") + " degrees each way)";
                     break;
                 case "OP_Bedroll":
@@ -399,7 +403,8 @@ namespace GuildyMcWarface
                 bool offBefore = OutpostColours.TryFor(Tint(near), 0f, out _);
                 bool onAgain = OutpostColours.TryFor(Tint(near), radius, out _);
                 Report("off", offBefore == false && onAgain, "radius 0: outpost colour " + offBefore + " (want False); radius " + radius.ToString("0.#") + ": " + onAgain + " (want True)");
-                // The standard stays in spawned. The cleanup skips it because IsAlive is false.
+                // The standard stays in spawned. It goes at the end of the frame, so the cleanup
+                // destroys it a second time, which does nothing more.
                 ZNetScene.instance.Destroy(standard);
                 // The bound ends with the standard; each tent wears its own word again
                 Report("removed", Shows(near) == other && Shows(high) == quiet && Shows(far) == quiet, "the standard removed: near tent " + Shows(near) + " (want its own " + other + "), high tent " + Shows(high) + ", far tent " + Shows(far) + " (want the default " + quiet + ")");
@@ -541,7 +546,7 @@ namespace GuildyMcWarface
                 GameObject far = MakeTent(at + new Vector3(radius + 8f, 0f, 0f));
 
                 // This return still runs the finally block. Because stopped stays null, the end
-                // line reports 1 of 1 run rather than the NOT ASSESSED message.
+                // line reports 0 of 1 checks OK rather than the NOT ASSESSED message.
                 if (srv == null || srvPlain == null)
                 {
                     Report("authored", false, "ZNetScene.CreateObject returned no object for the server-authored standard (outpost one " + (srv != null) + ", plain one " + (srvPlain != null) + "): the prefab hash does not lead to a prefab");

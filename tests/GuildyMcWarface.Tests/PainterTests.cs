@@ -107,6 +107,14 @@ namespace GuildyMcWarface.Tests
                 Assert.Contains("Paint", ValheimStandIn.HoverText());
                 Use(bedroll, alt: true);
                 Assert.Contains(StandIn.Drawn, c => c.Text == "Paint cloth: Bedroll");
+                // the right lost while it is open: Reset is refused there and the own design stays
+                string own = ClothColourTests.Design("cross", "1E4D2B");
+                ClothPainter.SetOwn(own);
+                ValheimStandIn.AdminIds.Remove(ValheimStandIn.LocalUserId);
+                StandIn.Click("Reset");
+                Frame();
+                Assert.Contains(StandIn.Drawn, c => c.Text == "You may not paint this piece any more.");
+                Assert.Equal(own, ClothPainter.OwnText());
                 StandIn.Click("Cancel");
                 Frame();
                 Assert.False(WindowShown);
@@ -114,6 +122,7 @@ namespace GuildyMcWarface.Tests
             }
             finally
             {
+                ClothPainter.SetOwn("");
                 ValheimStandIn.AdminIds.Remove(ValheimStandIn.LocalUserId);
                 World.Remove(tent);
                 World.Remove(bedroll);
