@@ -89,7 +89,7 @@ namespace GuildyMcWarface
                 string own = OwnText();
                 if (own.Length == 0)
                     return false;
-                zdo.Set("OP_design", own);
+                zdo.Set(Kit.DesignKey, own);
                 return true;
             }
             catch (Exception ex)
@@ -320,9 +320,9 @@ namespace GuildyMcWarface
             ZDO zdo = nview.GetZDO();
             // An unchanged design is not written again and reports success. An empty design takes
             // the current one off.
-            if (zdo.GetString("OP_design", "") == normalised)
+            if (zdo.GetString(Kit.DesignKey, "") == normalised)
                 return true;
-            zdo.Set("OP_design", normalised);
+            zdo.Set(Kit.DesignKey, normalised);
             Plugin.Log.LogInfo(string.Format("GuildyMcWarface: {0} painted by player {1}{2}: {3}.",
                 Utils.GetPrefabName(piece.gameObject), playerId, admin ? " (admin)" : "", normalised.Length > 0 ? normalised : "design taken off"));
             return true;

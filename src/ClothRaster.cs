@@ -244,18 +244,18 @@ namespace GuildyMcWarface
                 float emb = 0f;
                 if (raven)
                 {
-                    // The raven is scaled about (0.5, CentreV). At size 3 (1.08) it is drawn 8%
+                    // The raven is scaled about (CentreU, CentreV). At size 3 (1.08) it is drawn 8%
                     // larger, and at size 1 (0.8) smaller. Samples off the buffer read as 0.
-                    emb = Sample(b.Raven, w, h, 0.5f + (u - 0.5f) / scale, CentreV + (v - CentreV) / scale);
+                    emb = Sample(b.Raven, w, h, CentreU + (u - CentreU) / scale, CentreV + (v - CentreV) / scale);
                 }
-                else if (sym != null && Math.Abs(u - 0.5f) <= box * 0.5f + 1f / w && Math.Abs(v - CentreV) <= boxV * 0.5f + 1f / h)
+                else if (sym != null && Math.Abs(u - CentreU) <= box * 0.5f + 1f / w && Math.Abs(v - CentreV) <= boxV * 0.5f + 1f / h)
                 {
                     foreach (var oy in off)
                     foreach (var ox in off)
                     {
                         // This maps the box onto the emblem's unit square. At size 1 (box 0.5), u
                         // from 0.25 to 0.75 gives eu from 0 to 1.
-                        float eu = (u - 0.5f + (ox - 0.5f) / w) / box + 0.5f;
+                        float eu = (u - CentreU + (ox - 0.5f) / w) / box + 0.5f;
                         float ev = (v - CentreV + (oy - 0.5f) / h) / boxV + 0.5f;
                         if (eu >= 0f && eu <= 1f && ev >= 0f && ev <= 1f && sym(eu, ev))
                         {
@@ -351,7 +351,7 @@ namespace GuildyMcWarface
                 // Darkness below the local level, scaled by 1 / 0.84, ramps from 0 at 0.25 to 1 at
                 // 0.75. At brightness 0.4 against a level of 0.8, bleed is 0.595 and ink is 0.69.
                 // Pixels brighter than the level give 0.
-                float bleed = (1f - lum[i] / level[i]) / 0.84000003f;
+                float bleed = (1f - lum[i] / level[i]) / (1f - InkToLinen);
                 ink[i] = Clamp((bleed - 0.25f) / 0.5f, 0f, 1f);
             }
             return ink;

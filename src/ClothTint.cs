@@ -177,12 +177,12 @@ namespace GuildyMcWarface
             {
                 ZDO z = NView.GetZDO();
                 // A saved design wins over a saved tint.
-                if (ClothDesign.TryParse(z.GetString("OP_design"), out var d))
+                if (ClothDesign.TryParse(z.GetString(Kit.DesignKey), out var d))
                 {
                     return d;
                 }
 
-                if (ClothDesign.TryParse(z.GetString("OP_tint"), out var c))
+                if (ClothDesign.TryParse(z.GetString(Kit.TintKey), out var c))
                 {
                     return c;
                 }
@@ -226,12 +226,12 @@ namespace GuildyMcWarface
             }
 
             ZDO z = NView.GetZDO();
-            if (ClothDesign.TryParse(z.GetString("OP_design"), out var d))
+            if (ClothDesign.TryParse(z.GetString(Kit.DesignKey), out var d))
             {
                 return d;
             }
 
-            return ClothDesign.TryParse(z.GetString("OP_tint"), out var c) ? c : null;
+            return ClothDesign.TryParse(z.GetString(Kit.TintKey), out var c) ? c : null;
         }
 
         /// <summary>What a piece saves of itself at the moment it is built, on the owning client:
@@ -253,14 +253,14 @@ namespace GuildyMcWarface
                 bool saved = false;
                 if (GuildColours.Enabled && GuildColours.TryOwn(out int gid, out string gname, out string gTint))
                 {
-                    zdo.Set("OP_guild", gid);
+                    zdo.Set(Kit.GuildIdKey, gid);
                     // An empty string stands in for a missing name.
-                    zdo.Set("OP_guildName", gname ?? "");
+                    zdo.Set(Kit.GuildNameKey, gname ?? "");
                     // The guild is saved even when its colour does not parse. Only a usable colour
                     // counts as saved.
                     if (ClothDesign.TryParseColour(gTint, out Color32 _))
                     {
-                        zdo.Set("OP_tint", gTint);
+                        zdo.Set(Kit.TintKey, gTint);
                         saved = true;
                     }
                 }

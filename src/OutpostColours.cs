@@ -217,7 +217,7 @@ namespace GuildyMcWarface
             if (zdo == null)
                 return default(OutpostFacts);
             // Only a stored 1 counts as shielded.
-            return new OutpostFacts(zdo.GetInt("OP_outpost", 0), zdo.GetLong("OP_holderPlayer", 0L), zdo.GetString("OP_holderName", ""), zdo.GetInt("OP_shield", 0) == 1, zdo.GetInt("OP_shieldWhy", 0));
+            return new OutpostFacts(zdo.GetInt(Kit.OutpostKey, 0), zdo.GetLong(Kit.HolderPlayerKey, 0L), zdo.GetString(Kit.HolderNameKey, ""), zdo.GetInt(Kit.ShieldKey, 0) == 1, zdo.GetInt(Kit.ShieldWhyKey, 0));
         }
     }
 
@@ -352,7 +352,7 @@ namespace GuildyMcWarface
                 if (!facts.IsOutpost || facts.HolderPlayer == 0L || facts.HolderPlayer != playerId)
                     return;
                 string own = ClothPainter.OwnText();
-                if (!ClothPainter.WantsAutoDesign(facts, playerId, zdo.GetString("OP_design", ""), own, ClothPainter.Enabled, ClothPainter.LocalInGuild()))
+                if (!ClothPainter.WantsAutoDesign(facts, playerId, zdo.GetString(Kit.DesignKey, ""), own, ClothPainter.Enabled, ClothPainter.LocalInGuild()))
                     return;
                 if (_tint == null)
                     _tint = GetComponent<ClothTint>();

@@ -120,7 +120,7 @@ namespace GuildyMcWarface
                 var (tint, text, timeout) = Applied[i];
                 if (tint == null || tint.View == null) { Applied.RemoveAt(i); continue; }
 
-                if (tint.View.GetZDO().GetString("OP_design", "") == text)
+                if (tint.View.GetZDO().GetString(Kit.DesignKey, "") == text)
                 {
                     if (tint != _tint) tint.SetPreview(null);
                     Applied.RemoveAt(i);
@@ -323,7 +323,7 @@ namespace GuildyMcWarface
             ClothPainter.SetOwn("");
             // Previews the piece's stored tint when it parses as unpainted,
             // otherwise the default design.
-            string strings = tint.View != null ? tint.View.GetZDO().GetString("OP_tint", "") : "";
+            string strings = tint.View != null ? tint.View.GetZDO().GetString(Kit.TintKey, "") : "";
             tint.SetPreview(ClothDesign.TryParse(strings, out var own) && !own.IsPainted ? own : ClothDesign.Default());
             Applied.RemoveAll(a => a.tint == tint);
             Applied.Add((tint, "", Time.unscaledTime + ApplyTimeout));

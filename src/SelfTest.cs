@@ -76,7 +76,7 @@ namespace GuildyMcWarface
             WearNTear wnt = go.GetComponent<WearNTear>();
             // Only solid colliders under the child "OP" are counted. Triggers and colliders
             // elsewhere on the piece are ignored.
-            Collider[] cols = go.GetComponentsInChildren<Collider>(true).Where(c => !c.isTrigger && c.transform.IsChildOf(go.transform.Find("OP"))).ToArray();
+            Collider[] cols = go.GetComponentsInChildren<Collider>(true).Where(c => !c.isTrigger && c.transform.IsChildOf(go.transform.Find(Kit.ArtChild))).ToArray();
             int boxes = cols.Count(c => c is BoxCollider);
             int convex = cols.Count(c => c is MeshCollider mc && mc.convex && mc.sharedMesh != null);
             MeshFilter[] meshes = go.GetComponentsInChildren<MeshFilter>(true);
@@ -349,7 +349,7 @@ namespace GuildyMcWarface
                 // Both colour keys on one ZDO: OP_tint and OP_design.
                 string Stored(GameObject go)
                 {
-                    return Zdo(go).GetString("OP_tint", "") + "/" + Zdo(go).GetString("OP_design", "");
+                    return Zdo(go).GetString(Kit.TintKey, "") + "/" + Zdo(go).GetString(Kit.DesignKey, "");
                 }
 
                 // With a radius of 50 m: the near tent sits 20 m out; the high tent is 20 m out on
@@ -357,9 +357,9 @@ namespace GuildyMcWarface
                 float inside = radius * 0.4f;
                 // A standard, a tent inside its radius with its own colour, a higher one and a far one.
                 GameObject standard = Make(standardDef, at);
-                Zdo(standard).Set("OP_tint", holder);
+                Zdo(standard).Set(Kit.TintKey, holder);
                 GameObject near = Make(tentDef, at + new Vector3(inside, 0f, 0f));
-                Zdo(near).Set("OP_tint", other);
+                Zdo(near).Set(Kit.TintKey, other);
                 GameObject high = Make(tentDef, at + new Vector3(-inside, radius * 3f, 0f));
                 GameObject far = Make(tentDef, at + new Vector3(radius + 8f, 0f, 0f));
                 // Snapshots of the tents' ZDOs, taken before any binding changes, for the
@@ -383,22 +383,22 @@ namespace GuildyMcWarface
                 bool strict = OutpostColours.TryFor(Tint(standard), out _);
                 Report("own", Shows(standard) == holder && !strict, "the standard shows its own " + Shows(standard) + " (want " + holder + "), takes an outpost colour itself: " + strict + " (want False)");
                 // The tents nearby follow a change of the standard's colour.
-                Zdo(standard).Set("OP_tint", next);
+                Zdo(standard).Set(Kit.TintKey, next);
                 Report("follow", Shows(near) == next && Shows(high) == next, "after OP_tint on the standard is rewritten " + holder + " -> " + next + ": near tent " + Shows(near) + ", high tent " + Shows(high) + " (want " + next + ")");
                 // A second standard, inside the first's radius, takes the tents near it, and gives them back.
                 GameObject second = Make(standardDef, at + new Vector3(inside + 2f, 0f, 0f));
-                Zdo(second).Set("OP_tint", "802080");
+                Zdo(second).Set(Kit.TintKey, "802080");
                 Report("nearest", Shows(near) == "802080" && Shows(second) == "802080" && Shows(standard) == next, "a second standard 2 m from the near tent (" + inside.ToString("0.#") + " m from the first): near tent " + Shows(near) + " (want the nearer 802080); the second standard shows " + Shows(second) + " (want its own 802080, inside the first's radius); the first " + Shows(standard) + " (want " + next + ")");
                 // The near tent is read back in the same frame, so removing a standard must take
                 // it off the list at once.
                 ZNetScene.instance.Destroy(second);
                 Report("second-gone", Shows(near) == next, "the second standard removed (ZNetScene.Destroy, same frame): near tent " + Shows(near) + " (want the first standard's " + next + ")");
                 // An unset colour wears nothing of its own, and shows the default.
-                Zdo(standard).Set("OP_tint", "");
+                Zdo(standard).Set(Kit.TintKey, "");
                 Report("uncoloured", Shows(near) == quiet && Shows(standard) == quiet, "a standard with no colour of its own: it shows " + Shows(standard) + ", the near tent " + Shows(near) + " (want the default " + quiet + " for both, not the tent's own " + other + ")");
                 // The colour is restored so the off and removed checks start from a coloured
                 // standard.
-                Zdo(standard).Set("OP_tint", next);
+                Zdo(standard).Set(Kit.TintKey, next);
                 // Radius 0 is the rule off
                 bool offBefore = OutpostColours.TryFor(Tint(near), 0f, out _);
                 bool onAgain = OutpostColours.TryFor(Tint(near), radius, out _);
@@ -513,23 +513,23 @@ namespace GuildyMcWarface
                 // The first one as the server makes it, colours and guild already in the ZDO.
                 GameObject srv = Author(at, z =>
                 {
-                    z.Set("OP_tint", "2060C0");
-                    z.Set("OP_guild", 12);
-                    z.Set("OP_guildName", "Ravens");
-                    z.Set("OP_outpost", 7);
-                    z.Set("OP_holderPlayer", 7001L);
-                    z.Set("OP_holderName", "Bjorn <b>the</b> Holder");
-                    z.Set("OP_shield", 1);
-                    z.Set("OP_shieldWhy", 1); // taken
+                    z.Set(Kit.TintKey, "2060C0");
+                    z.Set(Kit.GuildIdKey, 12);
+                    z.Set(Kit.GuildNameKey, "Ravens");
+                    z.Set(Kit.OutpostKey, 7);
+                    z.Set(Kit.HolderPlayerKey, 7001L);
+                    z.Set(Kit.HolderNameKey, "Bjorn <b>the</b> Holder");
+                    z.Set(Kit.ShieldKey, 1);
+                    z.Set(Kit.ShieldWhyKey, 1); // taken
                 });
                 // A second one, far away, with holder keys but no OP_outpost.
                 GameObject srvPlain = Author(at + new Vector3(0f, 0f, radius * 5f), z =>
                 {
-                    z.Set("OP_tint", next);
-                    z.Set("OP_holderPlayer", 7001L);
-                    z.Set("OP_holderName", "Nobody Special");
-                    z.Set("OP_shield", 1);
-                    z.Set("OP_shieldWhy", 2); // held, but away
+                    z.Set(Kit.TintKey, next);
+                    z.Set(Kit.HolderPlayerKey, 7001L);
+                    z.Set(Kit.HolderNameKey, "Nobody Special");
+                    z.Set(Kit.ShieldKey, 1);
+                    z.Set(Kit.ShieldWhyKey, 2); // held, but away
                 });
                 // The card's eight situations, worded as written (no ZDO: values are given straight)
                 string cases = "";
@@ -586,11 +586,11 @@ namespace GuildyMcWarface
                 Report("registry", counted && !bindsItself, "counted by the outpost colours the moment CreateObject returns, before Start: in the registry " + OutpostColours.Standards.Contains(os) + ", standing " + os.IsStanding + "; follows another standard itself " + bindsItself + " (want False)");
                 bool near1 = Shows(near) == holder;
                 bool far1 = Shows(far) == quiet;
-                Zdo(srv).Set("OP_tint", next);
+                Zdo(srv).Set(Kit.TintKey, next);
                 bool follows = Shows(near) == next && Shows(srv) == next;
                 // The colour is put back so that the facts and paint checks below read the
                 // server's original holder colour.
-                Zdo(srv).Set("OP_tint", holder); // back for the facts below
+                Zdo(srv).Set(Kit.TintKey, holder); // back for the facts below
                 Report("follow", near1 && far1 && follows, "a tent " + inside.ToString("0.#") + " m from it shows " + holder + ": " + near1 + "; a tent " + (radius + 8f).ToString("0.#") + " m away shows the default " + quiet + ": " + far1 + "; after the server rewrites OP_tint to " + next + " the tent and the standard show it: " + follows);
                 // Every fact the tooltip reads, as the server wrote them, read back from the ZDO
                 OutpostFacts facts = os.Facts;
@@ -633,27 +633,27 @@ namespace GuildyMcWarface
                 bool failHolder = !May(srv, 0L, false);
                 // Each rule is tested on its own. The holder id is cleared and put back, then
                 // OP_outpost is cleared and put back, so the later checks see the original facts.
-                Zdo(srv).Set("OP_holderPlayer", 0L);
+                Zdo(srv).Set(Kit.HolderPlayerKey, 0L);
                 bool noSense = !May(srv, 7001L, false) && !May(near, 7001L, false);
-                Zdo(srv).Set("OP_holderPlayer", 7001L);
-                Zdo(srv).Set("OP_outpost", 0);
+                Zdo(srv).Set(Kit.HolderPlayerKey, 7001L);
+                Zdo(srv).Set(Kit.OutpostKey, 0);
                 bool notOutpost = !May(srv, 7001L, false) && !May(near, 7001L, false);
-                Zdo(srv).Set("OP_outpost", 7);
+                Zdo(srv).Set(Kit.OutpostKey, 7);
                 Report("holder-paints", holderOwn && strangerBefore && holderFar && strangerFar && notTheOutpost && failHolder && noSense && notOutpost, "holder paints the standard " + holderOwn + ", a stranger not " + strangerBefore + "; holder paints the tent " + inside.ToString("0.#") + " m away " + holderFar + ", a stranger not " + strangerFar + "; holder not the tent " + (radius + 8f).ToString("0.#") + " m away " + notTheOutpost + "; id 0 not " + failHolder + "; holder id cleared: neither " + noSense + "; OP_outpost cleared: neither " + notOutpost + " (all want True)");
                 // ... and a write that is not theirs changes nothing on the ZDO
                 uint revBefore = Zdo(far).DataRevision;
                 // The stranger's write must come before the holder's. OP_design is still empty
                 // here, so an empty value proves the refusal changed nothing.
-                bool refusedStranger = !ClothPainter.WriteDesign(m, view, 7002L, false, sealed2) && Zdo(srv).GetString("OP_design", "") == "";
-                bool wroteHolder = ClothPainter.WriteDesign(m, view, 7001L, false, sealed2) && Zdo(srv).GetString("OP_design", "") == sealed2;
+                bool refusedStranger = !ClothPainter.WriteDesign(m, view, 7002L, false, sealed2) && Zdo(srv).GetString(Kit.DesignKey, "") == "";
+                bool wroteHolder = ClothPainter.WriteDesign(m, view, 7001L, false, sealed2) && Zdo(srv).GetString(Kit.DesignKey, "") == sealed2;
                 ZNetView nearView = near.GetComponent<ZNetView>();
-                bool wroteTent = ClothPainter.WriteDesign(near.GetComponent<ClothPaintMark>(), nearView, 7001L, false, sealed2) && Zdo(near).GetString("OP_design", "") == sealed2;
+                bool wroteTent = ClothPainter.WriteDesign(near.GetComponent<ClothPaintMark>(), nearView, 7001L, false, sealed2) && Zdo(near).GetString(Kit.DesignKey, "") == sealed2;
                 bool wroteAfar = !ClothPainter.WriteDesign(far.GetComponent<ClothPaintMark>(), far.GetComponent<ZNetView>(), 7001L, false, sealed2) && Zdo(far).DataRevision == revBefore;
                 // After this, the far tent carries the sealed design. No later check reads the far
                 // tent.
-                bool wroteAdmin = ClothPainter.WriteDesign(far.GetComponent<ClothPaintMark>(), far.GetComponent<ZNetView>(), 0L, true, sealed2) && Zdo(far).GetString("OP_design", "") == sealed2;
+                bool wroteAdmin = ClothPainter.WriteDesign(far.GetComponent<ClothPaintMark>(), far.GetComponent<ZNetView>(), 0L, true, sealed2) && Zdo(far).GetString(Kit.DesignKey, "") == sealed2;
                 // Writing an empty string is how a design is taken off.
-                bool wroteReset = ClothPainter.WriteDesign(m, view, 7001L, false, "") && Zdo(srv).GetString("OP_design", "") == "";
+                bool wroteReset = ClothPainter.WriteDesign(m, view, 7001L, false, "") && Zdo(srv).GetString(Kit.DesignKey, "") == "";
                 Report("owner-checks", view.IsOwner() && refusedStranger && wroteHolder && wroteTent && wroteAfar && wroteAdmin && wroteReset, "this game owns it " + view.IsOwner() + "; a stranger's request refused " + refusedStranger + "; the holder's written on the standard " + wroteHolder + " and on the near tent " + wroteTent + "; the holder's on the far tent refused " + wroteAfar + "; an admin's written " + wroteAdmin + "; the holder's reset taken off " + wroteReset + " (all want True)");
                 // ... and with a player builder on the plain standard
                 Piece plainPiece = srvPlain.GetComponent<Piece>();
