@@ -62,8 +62,7 @@ namespace GuildyMcWarface
             // A ring whose band tapers toward the tail, left open over a short arc, with the head
             // an ellipse that has a hole for the eye.
             float dx = x - 0.5f, dy = y - 0.5f;
-            // ang is the distance from the centre, not an angle.
-            float ang = (float)Math.Sqrt(dx * dx + dy * dy);
+            float dist = (float)Math.Sqrt(dx * dx + dy * dy);
             // Atan2(dx, dy) measures from the +y axis. Shifted into 0..2π, around runs from 0 to 1
             // once round the ring.
             double theta = Math.Atan2(dx, dy);
@@ -79,7 +78,7 @@ namespace GuildyMcWarface
             {
                 // The band narrows from 0.17 to 0.05 going round, centred on a radius of 0.37.
                 float width = ClothRaster.Lerp(0.17f, 0.05f, (around - 0.06f) / 0.91f);
-                if (Math.Abs(ang - 0.37f) < width * 0.5f)
+                if (Math.Abs(dist - 0.37f) < width * 0.5f)
                 {
                     return true;
                 }

@@ -102,7 +102,7 @@ namespace GuildyMcWarface
             int[] steps = { -lag, lag, -2 * lag, 2 * lag, -3 * lag, 3 * lag };
             // The average clean linen colour per unit of brightness, for pixels with no clean
             // source in reach; white where there is no clean linen at all.
-            float inkR = 0f, inkG = 0f, inkB = 0f;
+            float linenR = 0f, linenG = 0f, linenB = 0f;
             // The sums are doubles so that adding up every pixel does not lose precision.
             double rs = 0, gs = 0, bs = 0, tt = 0;
             for (int i = 0; i < n; i++)
@@ -119,11 +119,11 @@ namespace GuildyMcWarface
             {
                 // Colour per unit of brightness. A pixel of R = 200 at brightness 0.8 gives 250,
                 // which at a level of 0.6 draws R = 150.
-                inkR = (float)(rs / tt); inkG = (float)(gs / tt); inkB = (float)(bs / tt);
+                linenR = (float)(rs / tt); linenG = (float)(gs / tt); linenB = (float)(bs / tt);
             }
             else
             {
-                inkR = inkG = inkB = 255f;
+                linenR = linenG = linenB = 255f;
             }
 
             for (int y = v0; y < Math.Min(h, v1); y++)
@@ -138,7 +138,7 @@ namespace GuildyMcWarface
 
                 {
                     float r, gr, b;
-                    int src2 = -1;
+                    int source = -1;
                     foreach (int s in steps)
                     {
                         int p = y + s;
@@ -158,23 +158,23 @@ namespace GuildyMcWarface
                             continue;
                         }
 
-                        src2 = j;
+                        source = j;
                         break;
                     }
 
-                    if (src2 >= 0)
+                    if (source >= 0)
                     {
                         // Level is never below 0.05, so this cannot divide by zero. A source at
                         // level 0.8 with R = 200, for a pixel at level 0.6, gives k = 0.75 and R =
                         // 150.
-                        float k = level[i] / level[src2];
-                        r = src[src2 * 4] * k; gr = src[src2 * 4 + 1] * k; b = src[src2 * 4 + 2] * k;
+                        float k = level[i] / level[source];
+                        r = src[source * 4] * k; gr = src[source * 4 + 1] * k; b = src[source * 4 + 2] * k;
                         filled++;
                     }
                     else
                     {
                         // The average linen colour at this pixel's own level.
-                        r = inkR * level[i]; gr = inkG * level[i]; b = inkB * level[i];
+                        r = linenR * level[i]; gr = linenG * level[i]; b = linenB * level[i];
                         fell++;
                     }
 
@@ -212,7 +212,7 @@ namespace GuildyMcWarface
             var pat = ClothPatterns.Get(pattern);
             // Only a known id other than "solid" is sampled. Any other id would paint nothing in
             // the second dye anyway, and this saves four calls per pixel.
-            bool stripes = pattern != null && pattern != "solid" && Array.IndexOf(ClothPatterns.Ids, pattern) >= 0;
+            bool patterned = pattern != null && pattern != "solid" && Array.IndexOf(ClothPatterns.Ids, pattern) >= 0;
             var sym = ClothEmblems.Get(emblem);
             bool raven = emblem == "raven";
             float box = EmblemBox[size - 1], scale = RavenScale[size - 1];
@@ -229,7 +229,7 @@ namespace GuildyMcWarface
                 float u = (x + 0.5f) / w, v = (y + 0.5f) / h;
 
                 float ground = 0f;
-                if (stripes)
+                if (patterned)
                 {
                     foreach (var oy in off)
                     foreach (var ox in off)
@@ -327,7 +327,7 @@ namespace GuildyMcWarface
             var sf = Blur(kept, w, h, rf);
             var nc = Blur(keep, w, h, rc);
             var sc = Blur(kept, w, h, rc);
-            var coarse = new float[n];
+            var levels = new float[n];
             for (int i = 0; i < n; i++)
             {
                 // Blurring the kept brightness and the keep mask and dividing gives the mean of
@@ -336,9 +336,9 @@ namespace GuildyMcWarface
                 float local = nf[i] > 0.02f ? sf[i] / nf[i] : fall;
                 // The fine estimate is fully trusted once 35% of its window is kept. The 0.05
                 // floor keeps every later division by level away from zero.
-                coarse[i] = Math.Max(0.05f, Lerp(fall, local, Clamp(nf[i] / 0.35f, 0f, 1f)));
+                levels[i] = Math.Max(0.05f, Lerp(fall, local, Clamp(nf[i] / 0.35f, 0f, 1f)));
             }
-            return coarse;
+            return levels;
         }
 
         /// <summary>How strongly a pixel reads as ink against its local level, from 0 (the cloth)

@@ -191,9 +191,9 @@ namespace GuildyMcWarface
             {
                 // No ZDO: the local player's guild colour.
                 if (GuildColours.Enabled && GuildColours.TryOwn(out _, out _, out string buildTint) &&
-                    ClothDesign.TryParse(buildTint, out var bSaved))
+                    ClothDesign.TryParse(buildTint, out var guildDesign))
                 {
-                    return bSaved;
+                    return guildDesign;
                 }
 
                 // Not in a guild, or it is unknown: the local player's own saved design.

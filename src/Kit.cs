@@ -689,10 +689,10 @@ namespace GuildyMcWarface
                     }
                     // This is a fingerprint of what was applied. The log below repeats only when
                     // the health, the cost, the enabled flag or the problems change.
-                    string why = string.Format("{0:0.#}|{1}|{2}|{3}", health, DescribeCost(costs), p.m_enabled, string.Join(";", costGaps.ToArray()));
-                    if (!CostSaid.TryGetValue(def.Prefab, out string said) || said != why)
+                    string fingerprint = string.Format("{0:0.#}|{1}|{2}|{3}", health, DescribeCost(costs), p.m_enabled, string.Join(";", costGaps.ToArray()));
+                    if (!CostSaid.TryGetValue(def.Prefab, out string said) || said != fingerprint)
                     {
-                        CostSaid[def.Prefab] = why;
+                        CostSaid[def.Prefab] = fingerprint;
                         foreach (string gap in costGaps)
                             Plugin.Log.LogWarning("GuildyMcWarface: " + def.DisplayName + " cost: " + gap + ".");
                         if (defaulted)

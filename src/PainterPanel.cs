@@ -323,8 +323,8 @@ namespace GuildyMcWarface
             ClothPainter.SetOwn("");
             // Previews the piece's stored tint when it parses as unpainted,
             // otherwise the default design.
-            string strings = tint.View != null ? tint.View.GetZDO().GetString(Kit.TintKey, "") : "";
-            tint.SetPreview(ClothDesign.TryParse(strings, out var own) && !own.IsPainted ? own : ClothDesign.Default());
+            string stored = tint.View != null ? tint.View.GetZDO().GetString(Kit.TintKey, "") : "";
+            tint.SetPreview(ClothDesign.TryParse(stored, out var own) && !own.IsPainted ? own : ClothDesign.Default());
             Applied.RemoveAll(a => a.tint == tint);
             Applied.Add((tint, "", Time.unscaledTime + ApplyTimeout));
             Player.m_localPlayer?.Message(MessageHud.MessageType.TopLeft, "$gmw_paint_msg_reset");

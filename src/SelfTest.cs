@@ -326,7 +326,7 @@ namespace GuildyMcWarface
                 // This is a different spot from the capture test's (-800, 500, 800), so the two
                 // tests' standards are kept apart. The height is 500, as in the spawn test.
                 Vector3 at = new Vector3(-400f, 500f, 400f);
-                string quiet = ClothDesign.Default().CacheKey;
+                string byDefault = ClothDesign.Default().CacheKey;
 
                 GameObject Make(PieceDef def, Vector3 where)
                 {
@@ -379,9 +379,9 @@ namespace GuildyMcWarface
                     "the standard is counted the moment Instantiate returns, before Start: component " + (os != null) + ", in the registry " + (os != null && OutpostColours.Standards.Contains(os)) + ", standing " + (os != null && os.IsStanding));
                 Report("near", Shows(near) == holder, "a tent " + inside.ToString("0.#") + " m from the standard (radius " + radius.ToString("0.#") + " m), its own colour " + other + ", shows " + Shows(near) + " (want the standard's " + holder + ")");
                 Report("height", Shows(high) == holder, "a tent " + inside.ToString("0.#") + " m away on the flat but " + (radius * 3f).ToString("0.#") + " m above shows " + Shows(high) + " (want " + holder + ": height is ignored)");
-                Report("far", Shows(far) == quiet, "a tent " + (radius + 8f).ToString("0.#") + " m away (outside) shows " + Shows(far) + " (want the default " + quiet + ")");
-                bool strict = OutpostColours.TryFor(Tint(standard), out _);
-                Report("own", Shows(standard) == holder && !strict, "the standard shows its own " + Shows(standard) + " (want " + holder + "), takes an outpost colour itself: " + strict + " (want False)");
+                Report("far", Shows(far) == byDefault, "a tent " + (radius + 8f).ToString("0.#") + " m away (outside) shows " + Shows(far) + " (want the default " + byDefault + ")");
+                bool bindsItself = OutpostColours.TryFor(Tint(standard), out _);
+                Report("own", Shows(standard) == holder && !bindsItself, "the standard shows its own " + Shows(standard) + " (want " + holder + "), takes an outpost colour itself: " + bindsItself + " (want False)");
                 // The tents nearby follow a change of the standard's colour.
                 Zdo(standard).Set(Kit.TintKey, next);
                 Report("follow", Shows(near) == next && Shows(high) == next, "after OP_tint on the standard is rewritten " + holder + " -> " + next + ": near tent " + Shows(near) + ", high tent " + Shows(high) + " (want " + next + ")");
@@ -395,7 +395,7 @@ namespace GuildyMcWarface
                 Report("second-gone", Shows(near) == next, "the second standard removed (ZNetScene.Destroy, same frame): near tent " + Shows(near) + " (want the first standard's " + next + ")");
                 // An unset colour wears nothing of its own, and shows the default.
                 Zdo(standard).Set(Kit.TintKey, "");
-                Report("uncoloured", Shows(near) == quiet && Shows(standard) == quiet, "a standard with no colour of its own: it shows " + Shows(standard) + ", the near tent " + Shows(near) + " (want the default " + quiet + " for both, not the tent's own " + other + ")");
+                Report("uncoloured", Shows(near) == byDefault && Shows(standard) == byDefault, "a standard with no colour of its own: it shows " + Shows(standard) + ", the near tent " + Shows(near) + " (want the default " + byDefault + " for both, not the tent's own " + other + ")");
                 // The colour is restored so the off and removed checks start from a coloured
                 // standard.
                 Zdo(standard).Set(Kit.TintKey, next);
@@ -407,7 +407,7 @@ namespace GuildyMcWarface
                 // destroys it a second time, which does nothing more.
                 ZNetScene.instance.Destroy(standard);
                 // The bound ends with the standard; each tent wears its own word again
-                Report("removed", Shows(near) == other && Shows(high) == quiet && Shows(far) == quiet, "the standard removed: near tent " + Shows(near) + " (want its own " + other + "), high tent " + Shows(high) + ", far tent " + Shows(far) + " (want the default " + quiet + ")");
+                Report("removed", Shows(near) == other && Shows(high) == byDefault && Shows(far) == byDefault, "the standard removed: near tent " + Shows(near) + " (want its own " + other + "), high tent " + Shows(high) + ", far tent " + Shows(far) + " (want the default " + byDefault + ")");
                 // Nothing was written on any tent's ZDO, on any change of the bindings
                 bool nothing = Zdo(near).DataRevision == nearRev && Zdo(high).DataRevision == highRev && Zdo(far).DataRevision == farRev && Stored(near) == nearBefore && Stored(high) == highBefore && Stored(far) == farBefore;
                 Report("nothing-written", nothing, "the tents' own ZDOs through all of it: revisions " + nearRev + "->" + Zdo(near).DataRevision + ", " + highRev + "->" + Zdo(high).DataRevision + ", " + farRev + "->" + Zdo(far).DataRevision + "; OP_tint/OP_design '" + Stored(near) + "', '" + Stored(high) + "', '" + Stored(far) + "' (want unchanged)");
@@ -505,10 +505,10 @@ namespace GuildyMcWarface
                     return ClothPainter.MayPaint(tent.GetComponent<ClothPaintMark>(), player, admin);
                 }
 
-                string quiet = ClothDesign.Default().CacheKey;
+                string byDefault = ClothDesign.Default().CacheKey;
                 // One sealed design serves two roles: it is what gets written in the paint checks,
                 // and it is the player's own design in the auto-design checks.
-                string sealed2 = new ClothDesign { Pattern = "quartered", Main = new Color32(192, 64, 32, 255) }.Seal().Text;
+                string designText = new ClothDesign { Pattern = "quartered", Main = new Color32(192, 64, 32, 255) }.Seal().Text;
 
                 // The first one as the server makes it, colours and guild already in the ZDO.
                 GameObject srv = Author(at, z =>
@@ -565,10 +565,10 @@ namespace GuildyMcWarface
                 ClothPaintMark m = srv.GetComponent<ClothPaintMark>();
                 bool noBuilder = piece.GetCreator() == 0L && !piece.IsPlacedByPlayer() && ClothPainter.Creator(m) == 0L;
                 // Passing requires that player id 0 is refused.
-                bool allowsStrangersBefore = !ClothPainter.MayPaint(m, 0L, false);
-                bool blockedByAStranger = !ClothPainter.MayPaint(m, 7002L, false);
+                bool refusesIdZero = !ClothPainter.MayPaint(m, 0L, false);
+                bool refusesStranger = !ClothPainter.MayPaint(m, 7002L, false);
                 bool adminPaints = ClothPainter.MayPaint(m, 0L, true);
-                Report("creator-zero", noBuilder && allowsStrangersBefore && blockedByAStranger && adminPaints, "creator " + piece.GetCreator() + " (want 0), placed by a player " + piece.IsPlacedByPlayer() + " (want False); player id 0 may paint it " + !allowsStrangersBefore + " (want False), a stranger " + !blockedByAStranger + " (want False), an admin " + adminPaints + " (want True); nothing threw");
+                Report("creator-zero", noBuilder && refusesIdZero && refusesStranger && adminPaints, "creator " + piece.GetCreator() + " (want 0), placed by a player " + piece.IsPlacedByPlayer() + " (want False); player id 0 may paint it " + !refusesIdZero + " (want False), a stranger " + !refusesStranger + " (want False), an admin " + adminPaints + " (want True); nothing threw");
                 // The Health setting, raised by the world level
                 float hpMax = Mathf.Max(1f, Configuration.standardHealth != null ? Configuration.standardHealth.Value : 20000f);
                 // The world level raises the setting by a fixed share per level. For example,
@@ -585,13 +585,13 @@ namespace GuildyMcWarface
                 bool bindsItself = OutpostColours.TryFor(srv.GetComponent<ClothTint>(), out _);
                 Report("registry", counted && !bindsItself, "counted by the outpost colours the moment CreateObject returns, before Start: in the registry " + OutpostColours.Standards.Contains(os) + ", standing " + os.IsStanding + "; follows another standard itself " + bindsItself + " (want False)");
                 bool near1 = Shows(near) == holder;
-                bool far1 = Shows(far) == quiet;
+                bool far1 = Shows(far) == byDefault;
                 Zdo(srv).Set(Kit.TintKey, next);
                 bool follows = Shows(near) == next && Shows(srv) == next;
                 // The colour is put back so that the facts and paint checks below read the
                 // server's original holder colour.
                 Zdo(srv).Set(Kit.TintKey, holder); // back for the facts below
-                Report("follow", near1 && far1 && follows, "a tent " + inside.ToString("0.#") + " m from it shows " + holder + ": " + near1 + "; a tent " + (radius + 8f).ToString("0.#") + " m away shows the default " + quiet + ": " + far1 + "; after the server rewrites OP_tint to " + next + " the tent and the standard show it: " + follows);
+                Report("follow", near1 && far1 && follows, "a tent " + inside.ToString("0.#") + " m from it shows " + holder + ": " + near1 + "; a tent " + (radius + 8f).ToString("0.#") + " m away shows the default " + byDefault + ": " + far1 + "; after the server rewrites OP_tint to " + next + " the tent and the standard show it: " + follows);
                 // Every fact the tooltip reads, as the server wrote them, read back from the ZDO
                 OutpostFacts facts = os.Facts;
                 OutpostFacts plain = srvPlain.GetComponent<OutpostStandard>().Facts;
@@ -600,27 +600,27 @@ namespace GuildyMcWarface
                 Report("facts", facts.IsOutpost && facts.Outpost == 7 && facts.HolderPlayer == 7001L && facts.HolderName == "Bjorn <b>the</b> Holder" && facts.Shielded && facts.ShieldWhy == 1 && !plain.IsOutpost && plain.HolderPlayer == 7001L, "read back from the ZDO: outpost " + facts.Outpost + " (want 7), holder " + facts.HolderPlayer + " (want " + 7001L + "), name '" + facts.HolderName + "', shielded " + facts.Shielded + " why " + facts.ShieldWhy + " (want True, 1); the standard with no OP_outpost reads as no outpost: " + !plain.IsOutpost);
                 string hoverLines = OutpostStandard.HoverLines(plain, say);
                 bool noOutpostCase = !ClothPainter.MayPaint(srvPlain.GetComponent<ClothPaintMark>(), 7001L, false);
-                bool noOutpostDesign = !ClothPainter.WantsAutoDesign(plain, 7001L, "", sealed2, true, false);
+                bool noOutpostDesign = !ClothPainter.WantsAutoDesign(plain, 7001L, "", designText, true, false);
                 Report("no-outpost", hoverLines.Length == 0 && noOutpostCase && noOutpostDesign, "holder keys but no OP_outpost: hover lines '" + hoverLines + "' (want none), its listed holder may paint " + !noOutpostCase + " (want False), its design goes up by itself " + !noOutpostDesign + " (want False)");
                 // When there is anything to show, every situation starts with a newline, so the
                 // lines sit under the standard's name. The not-outpost case expects an empty
                 // string with no newline at all.
-                const string held = "\n";
+                const string lineBreak = "\n";
                 // HoverLines passes the holder's name through CleanName, which drops the angle
                 // brackets, so "Bjorn <b>the</b> Holder" is expected back as "Bjorn bthe/b
                 // Holder". Only the bracket characters go, not the text between them.
-                string heldHi = "\n" + say("$gmw_outpost_held", "Bjorn bthe/b Holder");
-                Hover("taken", facts, heldHi + "\n" + say("$gmw_outpost_shield_taken", null));
-                Hover("away", new OutpostFacts(7, 7001L, "Mira", true, 2), held + say("$gmw_outpost_held", "Mira") + "\n" + say("$gmw_outpost_shield_away", null));
-                Hover("generic0", new OutpostFacts(7, 0L, "Ravens", true, 0), held + say("$gmw_outpost_held", "Ravens") + "\n" + say("$gmw_outpost_shield_generic", null));
-                Hover("generic9", new OutpostFacts(7, 0L, "Ravens", true, 9), held + say("$gmw_outpost_held", "Ravens") + "\n" + say("$gmw_outpost_shield_generic", null));
-                Hover("open", new OutpostFacts(7, 7001L, "Mira", false, 2), held + say("$gmw_outpost_held", "Mira"));
+                string heldLine = "\n" + say("$gmw_outpost_held", "Bjorn bthe/b Holder");
+                Hover("taken", facts, heldLine + "\n" + say("$gmw_outpost_shield_taken", null));
+                Hover("away", new OutpostFacts(7, 7001L, "Mira", true, 2), lineBreak + say("$gmw_outpost_held", "Mira") + "\n" + say("$gmw_outpost_shield_away", null));
+                Hover("generic0", new OutpostFacts(7, 0L, "Ravens", true, 0), lineBreak + say("$gmw_outpost_held", "Ravens") + "\n" + say("$gmw_outpost_shield_generic", null));
+                Hover("generic9", new OutpostFacts(7, 0L, "Ravens", true, 9), lineBreak + say("$gmw_outpost_held", "Ravens") + "\n" + say("$gmw_outpost_shield_generic", null));
+                Hover("open", new OutpostFacts(7, 7001L, "Mira", false, 2), lineBreak + say("$gmw_outpost_held", "Mira"));
                 // With no holder name, the held line is left out and only the shield line follows
                 // the newline.
-                Hover("nameless", new OutpostFacts(7, 0L, "", true, 1), held + say("$gmw_outpost_shield_taken", null));
+                Hover("nameless", new OutpostFacts(7, 0L, "", true, 1), lineBreak + say("$gmw_outpost_shield_taken", null));
                 Hover("not-outpost", new OutpostFacts(0, 7001L, "Mira", true, 1), "");
                 // A 100-character name is expected back as its first 40 characters.
-                Hover("long-name", new OutpostFacts(7, 0L, new string('x', 100), false, 0), held + say("$gmw_outpost_held", new string('x', 40)));
+                Hover("long-name", new OutpostFacts(7, 0L, new string('x', 100), false, 0), lineBreak + say("$gmw_outpost_held", new string('x', 40)));
                 // every token the card and the painter's message use has English
                 bool noted = new[] { "gmw_outpost_held", "gmw_outpost_shield_taken", "gmw_outpost_shield_away", "gmw_outpost_shield_generic", "gmw_paint_msg_not_holder" }.All(GmwText.English.ContainsKey);
                 Report("hover", hoverOk && noted && !OutpostStandard.CleanName("Bjorn <b>the</b> Holder").Contains("<"), "8 situations of the lines under the standard's name" + (hoverOk ? " all as wanted" : cases) + "; the name's angle brackets are cut ('" + OutpostStandard.CleanName("Bjorn <b>the</b> Holder") + "'); every token has English: " + noted);
@@ -630,51 +630,51 @@ namespace GuildyMcWarface
                 bool holderFar = May(near, 7001L, false);
                 bool strangerFar = !May(near, 7002L, false);
                 bool notTheOutpost = !May(far, 7001L, false);
-                bool failHolder = !May(srv, 0L, false);
+                bool notIdZero = !May(srv, 0L, false);
                 // Each rule is tested on its own. The holder id is cleared and put back, then
                 // OP_outpost is cleared and put back, so the later checks see the original facts.
                 Zdo(srv).Set(Kit.HolderPlayerKey, 0L);
-                bool noSense = !May(srv, 7001L, false) && !May(near, 7001L, false);
+                bool notWithoutHolder = !May(srv, 7001L, false) && !May(near, 7001L, false);
                 Zdo(srv).Set(Kit.HolderPlayerKey, 7001L);
                 Zdo(srv).Set(Kit.OutpostKey, 0);
                 bool notOutpost = !May(srv, 7001L, false) && !May(near, 7001L, false);
                 Zdo(srv).Set(Kit.OutpostKey, 7);
-                Report("holder-paints", holderOwn && strangerBefore && holderFar && strangerFar && notTheOutpost && failHolder && noSense && notOutpost, "holder paints the standard " + holderOwn + ", a stranger not " + strangerBefore + "; holder paints the tent " + inside.ToString("0.#") + " m away " + holderFar + ", a stranger not " + strangerFar + "; holder not the tent " + (radius + 8f).ToString("0.#") + " m away " + notTheOutpost + "; id 0 not " + failHolder + "; holder id cleared: neither " + noSense + "; OP_outpost cleared: neither " + notOutpost + " (all want True)");
+                Report("holder-paints", holderOwn && strangerBefore && holderFar && strangerFar && notTheOutpost && notIdZero && notWithoutHolder && notOutpost, "holder paints the standard " + holderOwn + ", a stranger not " + strangerBefore + "; holder paints the tent " + inside.ToString("0.#") + " m away " + holderFar + ", a stranger not " + strangerFar + "; holder not the tent " + (radius + 8f).ToString("0.#") + " m away " + notTheOutpost + "; id 0 not " + notIdZero + "; holder id cleared: neither " + notWithoutHolder + "; OP_outpost cleared: neither " + notOutpost + " (all want True)");
                 // ... and a write that is not theirs changes nothing on the ZDO
                 uint revBefore = Zdo(far).DataRevision;
                 // The stranger's write must come before the holder's. OP_design is still empty
                 // here, so an empty value proves the refusal changed nothing.
-                bool refusedStranger = !ClothPainter.WriteDesign(m, view, 7002L, false, sealed2) && Zdo(srv).GetString(Kit.DesignKey, "") == "";
-                bool wroteHolder = ClothPainter.WriteDesign(m, view, 7001L, false, sealed2) && Zdo(srv).GetString(Kit.DesignKey, "") == sealed2;
+                bool refusedStranger = !ClothPainter.WriteDesign(m, view, 7002L, false, designText) && Zdo(srv).GetString(Kit.DesignKey, "") == "";
+                bool wroteHolder = ClothPainter.WriteDesign(m, view, 7001L, false, designText) && Zdo(srv).GetString(Kit.DesignKey, "") == designText;
                 ZNetView nearView = near.GetComponent<ZNetView>();
-                bool wroteTent = ClothPainter.WriteDesign(near.GetComponent<ClothPaintMark>(), nearView, 7001L, false, sealed2) && Zdo(near).GetString(Kit.DesignKey, "") == sealed2;
-                bool wroteAfar = !ClothPainter.WriteDesign(far.GetComponent<ClothPaintMark>(), far.GetComponent<ZNetView>(), 7001L, false, sealed2) && Zdo(far).DataRevision == revBefore;
+                bool wroteTent = ClothPainter.WriteDesign(near.GetComponent<ClothPaintMark>(), nearView, 7001L, false, designText) && Zdo(near).GetString(Kit.DesignKey, "") == designText;
+                bool refusedFar = !ClothPainter.WriteDesign(far.GetComponent<ClothPaintMark>(), far.GetComponent<ZNetView>(), 7001L, false, designText) && Zdo(far).DataRevision == revBefore;
                 // After this, the far tent carries the sealed design. No later check reads the far
                 // tent.
-                bool wroteAdmin = ClothPainter.WriteDesign(far.GetComponent<ClothPaintMark>(), far.GetComponent<ZNetView>(), 0L, true, sealed2) && Zdo(far).GetString(Kit.DesignKey, "") == sealed2;
+                bool wroteAdmin = ClothPainter.WriteDesign(far.GetComponent<ClothPaintMark>(), far.GetComponent<ZNetView>(), 0L, true, designText) && Zdo(far).GetString(Kit.DesignKey, "") == designText;
                 // Writing an empty string is how a design is taken off.
                 bool wroteReset = ClothPainter.WriteDesign(m, view, 7001L, false, "") && Zdo(srv).GetString(Kit.DesignKey, "") == "";
-                Report("owner-checks", view.IsOwner() && refusedStranger && wroteHolder && wroteTent && wroteAfar && wroteAdmin && wroteReset, "this game owns it " + view.IsOwner() + "; a stranger's request refused " + refusedStranger + "; the holder's written on the standard " + wroteHolder + " and on the near tent " + wroteTent + "; the holder's on the far tent refused " + wroteAfar + "; an admin's written " + wroteAdmin + "; the holder's reset taken off " + wroteReset + " (all want True)");
+                Report("owner-checks", view.IsOwner() && refusedStranger && wroteHolder && wroteTent && refusedFar && wroteAdmin && wroteReset, "this game owns it " + view.IsOwner() + "; a stranger's request refused " + refusedStranger + "; the holder's written on the standard " + wroteHolder + " and on the near tent " + wroteTent + "; the holder's on the far tent refused " + refusedFar + "; an admin's written " + wroteAdmin + "; the holder's reset taken off " + wroteReset + " (all want True)");
                 // ... and with a player builder on the plain standard
                 Piece plainPiece = srvPlain.GetComponent<Piece>();
                 // m_creator is set directly on the Piece and not on the ZDO. It is set back to 0
                 // right after, so nothing after this sees a builder.
                 plainPiece.m_creator = 555L;
-                ClothPaintMark mark2 = srvPlain.GetComponent<ClothPaintMark>();
-                bool builderOwn = ClothPainter.MayPaint(mark2, 555L, false);
-                bool builderStranger = !ClothPainter.MayPaint(mark2, 7002L, false);
-                bool builderAdmin = ClothPainter.MayPaint(mark2, 7002L, true);
+                ClothPaintMark plainMark = srvPlain.GetComponent<ClothPaintMark>();
+                bool builderOwn = ClothPainter.MayPaint(plainMark, 555L, false);
+                bool builderStranger = !ClothPainter.MayPaint(plainMark, 7002L, false);
+                bool builderAdmin = ClothPainter.MayPaint(plainMark, 7002L, true);
                 plainPiece.m_creator = 0L;
                 Report("builder-rule", builderOwn && builderStranger && builderAdmin, "a builder paints their own standard " + builderOwn + ", a stranger not " + builderStranger + ", an admin does " + builderAdmin + " (all want True)");
                 // ... and the standard's own design going up by itself: the holder, with no design on it yet
-                bool auto = ClothPainter.WantsAutoDesign(facts, 7001L, "", sealed2, true, false);
-                bool stops = !ClothPainter.WantsAutoDesign(facts, 7002L, "", sealed2, true, false)
-                    && !ClothPainter.WantsAutoDesign(facts, 7001L, sealed2, sealed2, true, false)
+                bool auto = ClothPainter.WantsAutoDesign(facts, 7001L, "", designText, true, false);
+                bool stops = !ClothPainter.WantsAutoDesign(facts, 7002L, "", designText, true, false)
+                    && !ClothPainter.WantsAutoDesign(facts, 7001L, designText, designText, true, false)
                     && !ClothPainter.WantsAutoDesign(facts, 7001L, "", "", true, false)
-                    && !ClothPainter.WantsAutoDesign(facts, 7001L, "", sealed2, false, false)
-                    && !ClothPainter.WantsAutoDesign(facts, 7001L, "", sealed2, true, true)
-                    && !ClothPainter.WantsAutoDesign(new OutpostFacts(0, 7001L, "x", false, 0), 7001L, "", sealed2, true, false)
-                    && !ClothPainter.WantsAutoDesign(new OutpostFacts(7, 0L, "Ravens", false, 0), 0L, "", sealed2, true, false);
+                    && !ClothPainter.WantsAutoDesign(facts, 7001L, "", designText, false, false)
+                    && !ClothPainter.WantsAutoDesign(facts, 7001L, "", designText, true, true)
+                    && !ClothPainter.WantsAutoDesign(new OutpostFacts(0, 7001L, "x", false, 0), 7001L, "", designText, true, false)
+                    && !ClothPainter.WantsAutoDesign(new OutpostFacts(7, 0L, "Ravens", false, 0), 0L, "", designText, true, false);
                 Report("auto-design", auto && stops, "put up when the local player holds it, it wears none, they have their own, no guild, painter on: " + auto + " (want True); each missing condition on its own stops it: " + stops + " (want True)");
             }
             catch (Exception e) { n++; Plugin.Log.LogError("GuildyMcWarface: selftest capture FAIL: threw " + e); }
