@@ -121,8 +121,7 @@ namespace GuildyMcWarface
             // normalised.
             if (player == null || player.m_customData == null)
                 return "";
-            string design;
-            if (!player.m_customData.TryGetValue(OwnDesignKey, out design))
+            if (!player.m_customData.TryGetValue(OwnDesignKey, out string design))
                 return "";
             return ClothDesign.Normalise(design);
         }
@@ -150,9 +149,7 @@ namespace GuildyMcWarface
             if (_guildAt >= 0f && Time.unscaledTime - _guildAt < 2f)
                 return _inGuild;
             _guildAt = Time.unscaledTime;
-            int guild;
-            string guildName, colour;
-            _inGuild = GuildColours.TryOwn(out guild, out guildName, out colour) && guild != 0;
+            _inGuild = GuildColours.TryOwn(out int guild, out _, out _) && guild != 0;
             return _inGuild;
         }
 
@@ -246,7 +243,7 @@ namespace GuildyMcWarface
                 string refusal = LocalRefusal(piece);
                 if (refusal != null)
                 {
-                    player.Message(MessageHud.MessageType.Center, refusal, 0, null, false);
+                    player.Message(MessageHud.MessageType.Center, refusal);
                     return;
                 }
                 ClothTint tint = piece.GetComponent<ClothTint>();
@@ -293,9 +290,7 @@ namespace GuildyMcWarface
                     Plugin.Log.LogInfo("GuildyMcWarface: a paint request for " + piece.name + " was refused: the painter is switched off.");
                     return;
                 }
-                long playerId;
-                bool admin;
-                if (!Identify(sender, out playerId, out admin))
+                if (!Identify(sender, out long playerId, out bool admin))
                 {
                     Plugin.Log.LogInfo(string.Format("GuildyMcWarface: a paint request for {0} from an unknown peer ({1}) was ignored.", piece.name, sender));
                     return;

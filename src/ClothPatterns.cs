@@ -23,7 +23,7 @@ namespace GuildyMcWarface
                 case "chevron": return (x, y) => ((int)Math.Floor((y + Math.Abs(x - 0.5f) * 0.9f) * 4f) & 1) == 1;
 
                 // The second dye goes where x and y fall on opposite sides of the middle.
-                case "quartered": return (x, y) => (x < 0.5f) == (y < 0.5f) ? false : true;
+                case "quartered": return (x, y) => (x < 0.5f) != (y < 0.5f);
 
                 case "border": return (x, y) => Math.Min(Math.Min(x, 1f - x), Math.Min(y, 1f - y)) < 0.09f;
 

@@ -136,54 +136,52 @@ namespace GuildyMcWarface
                     continue;
                 }
 
+                float r, gr, b;
+                int source = -1;
+                foreach (int s in steps)
                 {
-                    float r, gr, b;
-                    int source = -1;
-                    foreach (int s in steps)
+                    int p = y + s;
+                    if (p < 0 || p >= h)
                     {
-                        int p = y + s;
-                        if (p < 0 || p >= h)
-                        {
-                            continue;
-                        }
-
-                        int j = p * w + x;
-                        if (grown[j] > 0.02f)
-                        {
-                            continue;
-                        }
-
-                        if (keep[j] <= 0f)
-                        {
-                            continue;
-                        }
-
-                        source = j;
-                        break;
+                        continue;
                     }
 
-                    if (source >= 0)
+                    int j = p * w + x;
+                    if (grown[j] > 0.02f)
                     {
-                        // Level is never below 0.05, so this cannot divide by zero. A source at
-                        // level 0.8 with R = 200, for a pixel at level 0.6, gives k = 0.75 and R =
-                        // 150.
-                        float k = level[i] / level[source];
-                        r = src[source * 4] * k; gr = src[source * 4 + 1] * k; b = src[source * 4 + 2] * k;
-                        filled++;
-                    }
-                    else
-                    {
-                        // The average linen colour at this pixel's own level.
-                        r = linenR * level[i]; gr = linenG * level[i]; b = linenB * level[i];
-                        fell++;
+                        continue;
                     }
 
-                    // The mask weights the blend, so the edges of the ink fade into the untouched
-                    // linen.
-                    linen[i * 4 + 0] = ToByte(Lerp(src[i * 4 + 0], r, g));
-                    linen[i * 4 + 1] = ToByte(Lerp(src[i * 4 + 1], gr, g));
-                    linen[i * 4 + 2] = ToByte(Lerp(src[i * 4 + 2], b, g));
+                    if (keep[j] <= 0f)
+                    {
+                        continue;
+                    }
+
+                    source = j;
+                    break;
                 }
+
+                if (source >= 0)
+                {
+                    // Level is never below 0.05, so this cannot divide by zero. A source at
+                    // level 0.8 with R = 200, for a pixel at level 0.6, gives k = 0.75 and R =
+                    // 150.
+                    float k = level[i] / level[source];
+                    r = src[source * 4] * k; gr = src[source * 4 + 1] * k; b = src[source * 4 + 2] * k;
+                    filled++;
+                }
+                else
+                {
+                    // The average linen colour at this pixel's own level.
+                    r = linenR * level[i]; gr = linenG * level[i]; b = linenB * level[i];
+                    fell++;
+                }
+
+                // The mask weights the blend, so the edges of the ink fade into the untouched
+                // linen.
+                linen[i * 4 + 0] = ToByte(Lerp(src[i * 4 + 0], r, g));
+                linen[i * 4 + 1] = ToByte(Lerp(src[i * 4 + 1], gr, g));
+                linen[i * 4 + 2] = ToByte(Lerp(src[i * 4 + 2], b, g));
             }
 
             // Restored and Fallback count the pixels filled from a column source and from the

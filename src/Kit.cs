@@ -671,7 +671,7 @@ namespace GuildyMcWarface
                         costs = BuildCost(def.DefaultCost, null);
                     p.m_resources = costs;
                     if (def.IsStandard)
-                        p.m_enabled = ReferenceEquals(Configuration.playersMayBuildStandard, null) || Configuration.playersMayBuildStandard.Value;
+                        p.m_enabled = Configuration.playersMayBuildStandard == null || Configuration.playersMayBuildStandard.Value;
                     int placed = 0;
                     // settings apply to the clone and to every copy already standing
                     foreach (Piece entry in Piece.s_allPieces)
@@ -689,7 +689,7 @@ namespace GuildyMcWarface
                     }
                     // This is a fingerprint of what was applied. The log below repeats only when
                     // the health, the cost, the enabled flag or the problems change.
-                    string fingerprint = string.Format("{0:0.#}|{1}|{2}|{3}", health, DescribeCost(costs), p.m_enabled, string.Join(";", costGaps.ToArray()));
+                    string fingerprint = string.Format("{0:0.#}|{1}|{2}|{3}", health, DescribeCost(costs), p.m_enabled, string.Join(";", costGaps));
                     if (!CostSaid.TryGetValue(def.Prefab, out string said) || said != fingerprint)
                     {
                         CostSaid[def.Prefab] = fingerprint;
@@ -790,8 +790,7 @@ namespace GuildyMcWarface
                 return "nothing";
             return string.Join(", ", reqs
                 .Where(r => r != null && r.m_resItem != null)
-                .Select(r => string.Format("{0} {1}", r.m_amount, r.m_resItem.gameObject.name))
-                .ToArray());
+                .Select(r => string.Format("{0} {1}", r.m_amount, r.m_resItem.gameObject.name)));
         }
     }
 }

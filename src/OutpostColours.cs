@@ -402,7 +402,7 @@ namespace GuildyMcWarface
                 _revision = _nview.GetZDO().DataRevision;
                 _shown = Shows().CacheKey;
                 OutpostColours.Refresh(transform.position, OutpostColours.Radius);
-                InvokeRepeating("Poll", 1f, 1f);
+                InvokeRepeating(nameof(Poll), 1f, 1f);
             }
             catch (Exception ex)
             {

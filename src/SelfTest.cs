@@ -148,7 +148,7 @@ namespace GuildyMcWarface
             if (snap > 0) detail += "; " + snap + " snap points";
 
             // When a component is missing, the line shows health 0 and cost "?".
-            string line = "selftest prefab " + def.Prefab + " " + (bad.Count == 0 ? "OK" : "FAIL") + ": donor " + def.Donor + ", health " + (wnt != null ? wnt.m_health : 0f).ToString("0.#") + ", cost " + (piece != null ? Kit.DescribeCost(piece.m_resources) : "?") + ", " + boxes + " boxes + " + convex + " convex colliders, " + meshes.Length + " meshes" + detail + (bad.Count > 0 ? " -- " + string.Join("; ", bad.ToArray()) : "");
+            string line = "selftest prefab " + def.Prefab + " " + (bad.Count == 0 ? "OK" : "FAIL") + ": donor " + def.Donor + ", health " + (wnt != null ? wnt.m_health : 0f).ToString("0.#") + ", cost " + (piece != null ? Kit.DescribeCost(piece.m_resources) : "?") + ", " + boxes + " boxes + " + convex + " convex colliders, " + meshes.Length + " meshes" + detail + (bad.Count > 0 ? " -- " + string.Join("; ", bad) : "");
             if (bad.Count == 0) Plugin.Log.LogInfo("GuildyMcWarface: " + line);
             else Plugin.Log.LogError("GuildyMcWarface: " + line);
             return bad.Count == 0;
@@ -421,7 +421,7 @@ namespace GuildyMcWarface
                     try { if (Kit.IsAlive(go)) ZNetScene.instance.Destroy(go); }
                     catch (Exception e) { Plugin.Log.LogError("GuildyMcWarface: selftest outpost: removing " + go.name + " threw " + e.Message); }
                 if (stopped != null) Plugin.Log.LogInfo(stopped);
-                else Plugin.Log.LogInfo("GuildyMcWarface: selftest outpost end: " + ok + " of " + n + " checks OK (radius " + OutpostColours.Radius.ToString("0.#") + " m, " + SelfTest.OutpostChecks.Length + " expected)");
+                else Plugin.Log.LogInfo("GuildyMcWarface: selftest outpost end: " + ok + " of " + n + " checks OK (radius " + OutpostColours.Radius.ToString("0.#") + " m, " + OutpostChecks.Length + " expected)");
             }
         }
 
@@ -689,7 +689,7 @@ namespace GuildyMcWarface
                     try { if (ZDOMan.instance.GetZDO(zdo.m_uid) != null) ZDOMan.instance.DestroyZDO(zdo); }
                     catch (Exception e) { Plugin.Log.LogError("GuildyMcWarface: selftest capture: removing an authored ZDO threw " + e.Message); }
                 if (stopped != null) Plugin.Log.LogInfo(stopped);
-                else Plugin.Log.LogInfo("GuildyMcWarface: selftest capture end: " + ok + " of " + n + " checks OK (" + SelfTest.CaptureChecks.Length + " expected)");
+                else Plugin.Log.LogInfo("GuildyMcWarface: selftest capture end: " + ok + " of " + n + " checks OK (" + CaptureChecks.Length + " expected)");
             }
         }
     }
