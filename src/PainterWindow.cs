@@ -21,16 +21,16 @@ namespace GuildyMcWarface
         private Vector2 _bodyScroll;
         private Action _body, _buttons;
         private string _title, _status, _footer;
-        private static GUIStyle _statusStyle, _tooltipStyle;
+        private static GUIStyle _wrappedNote, _tooltipStyle;
         private static Texture2D _tooltipBg;
 
         public static GUIStyle WrappedNote
         {
             get
             {
-                if (_statusStyle == null || _statusStyle.font != SharedUI.GiltFrameTheme.Note.font || _statusStyle.fontSize != SharedUI.GiltFrameTheme.Note.fontSize)
-                    _statusStyle = new GUIStyle(SharedUI.GiltFrameTheme.Note) { wordWrap = true };
-                return _statusStyle;
+                if (_wrappedNote == null || _wrappedNote.font != SharedUI.GiltFrameTheme.Note.font || _wrappedNote.fontSize != SharedUI.GiltFrameTheme.Note.fontSize)
+                    _wrappedNote = new GUIStyle(SharedUI.GiltFrameTheme.Note) { wordWrap = true };
+                return _wrappedNote;
             }
         }
 
